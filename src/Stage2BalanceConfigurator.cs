@@ -3,7 +3,7 @@ using UnityEngine.SceneManagement;
 
 /// <summary>
 /// Overrides spawner and wave tuning after any scene loads, but only when the active scene is named
-/// "Stage2".
+/// "Stage2": the first scene through AfterSceneLoad, every later one through SceneManager.sceneLoaded.
 /// </summary>
 public static class Stage2BalanceConfigurator
 {
@@ -14,6 +14,11 @@ public static class Stage2BalanceConfigurator
     [RuntimeInitializeOnLoadMethod(RuntimeInitializeLoadType.AfterSceneLoad)]
     static void ApplyIfTargetScene()
     {
+        // sceneLoaded runs after Awake and before Start, like AfterSceneLoad; removing first keeps
+        // one subscription.
+        SceneManager.sceneLoaded -= OnSceneLoaded;
+        SceneManager.sceneLoaded += OnSceneLoaded;
+
         Scene scene = SceneManager.GetActiveScene();
         if (scene.name != "Stage2")
             return;
@@ -44,5 +49,10 @@ public static class Stage2BalanceConfigurator
             wave.bossSpawnTimes = new float[] { 45f, 95f, 150f };
             wave.bossName = "Stage2 Boss";
         }
+    }
+
+    static void OnSceneLoaded(Scene scene, LoadSceneMode mode)
+    {
+        ApplyIfTargetScene();
     }
 }
