@@ -220,8 +220,9 @@ public class EnemyChase : MonoBehaviour
             if (!attackApplied && stateTimer <= 0f)
             {
                 attackApplied = true;
-                TryApplyAttackDamage();
+                // Recover first: it hides the telegraph indicator, which would also hide the hit flash.
                 EnterRecover();
+                TryApplyAttackDamage();
             }
 
             return;
