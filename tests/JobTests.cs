@@ -170,9 +170,7 @@ public class JobTests
 
         void Choose(UpgradeData.UpgradeType type)
         {
-            manager.upgradePool = new System.Collections.Generic.List<UpgradeData> { cards[type] };
-            exp.AddExp(exp.expToNext);
-            S.Play(1);
+            S.LevelUpWith(cards[type]);
             S.Click("Card1");
             S.Play(1);
         }

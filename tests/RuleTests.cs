@@ -98,9 +98,7 @@ public class RuleTests
 
         int Offered(UpgradeData.UpgradeType type)
         {
-            manager.upgradePool = new List<UpgradeData> { cards[UpgradeData.UpgradeType.MaxHP], cards[type] };
-            S.P<PlayerExperience>().AddExp(S.P<PlayerExperience>().expToNext);
-            S.Play(1);
+            S.LevelUpWith(cards[UpgradeData.UpgradeType.MaxHP], cards[type]);
             Button[] shown = { ui.card1, ui.card2, ui.card3 };
             Button maxHp = shown.First(b => b.GetComponentInChildren<TMP_Text>().text == cards[UpgradeData.UpgradeType.MaxHP].displayName);
             int count = shown.Count(b => b.gameObject.activeSelf);

@@ -47,5 +47,14 @@ static class S
         P<PlayerGun>().bulletDamage = 0;
     }
 
+    /// <summary>Sets the card pool and gains a level, so the frame played shows the choice.</summary>
+    public static void LevelUpWith(params UpgradeData[] pool)
+    {
+        Find<LevelUpManager>().upgradePool = new List<UpgradeData>(pool);
+        var exp = P<PlayerExperience>();
+        exp.AddExp(exp.expToNext);
+        Play(1);
+    }
+
     public static void Click(string name) => Xunit.Assert.Null(Game.Click(name));
 }

@@ -35,11 +35,6 @@ namespace UnityEngine
 
 		public static T Instantiate<T>(T original, Vector3 position, Quaternion rotation) where T : Object =>
 			Cloner.Instantiate(original, position, rotation);
-		public static T Instantiate<T>(T original) where T : Object
-		{
-			Transform t = (original as GameObject)?.transform ?? (original as Component)?.transform;
-			return Cloner.Instantiate(original, t != null ? t.position : Vector3.zero, t != null ? t.rotation : Quaternion.identity);
-		}
 
 		/// <summary>Takes effect at the end of the frame, or once t seconds of game time have passed.</summary>
 		public static void Destroy(Object obj, float t = 0f) => Host.QueueDestroy(obj, t);
@@ -74,7 +69,6 @@ namespace UnityEngine
 		}
 
 		public Transform transform { get; private set; }
-		public GameObject gameObject => this;
 		public bool activeSelf => _active;
 		public bool activeInHierarchy => _active && !destroyed && (transform.parent == null || transform.parent.gameObject.activeInHierarchy);
 		/// <summary>True for a prefab asset and everything under it: outside every scene.</summary>
@@ -178,7 +172,6 @@ namespace UnityEngine
 		public override string name { get => go.name; set => go.name = value; }
 		public bool CompareTag(string t) => go.tag == t;
 		public T GetComponent<T>() => go.GetComponent<T>();
-		public Component GetComponent(Type type) => go.GetComponent(type);
 		public T GetComponentInChildren<T>(bool includeInactive = false) => go.GetComponentInChildren<T>(includeInactive);
 		public T[] GetComponentsInChildren<T>(bool includeInactive = false) => go.GetComponentsInChildren<T>(includeInactive);
 		public T GetComponentInParent<T>() => go.GetComponentInParent<T>();
@@ -209,8 +202,6 @@ namespace UnityEngine
 		{
 			if (routine != null) routine.done = true;
 		}
-		public void StopAllCoroutines() => Host.StopCoroutines(this);
-		public static void print(object message) => Debug.Log(message);
 	}
 
 	public class ScriptableObject : Object
@@ -218,7 +209,7 @@ namespace UnityEngine
 		public static T CreateInstance<T>() where T : ScriptableObject => (T)Activator.CreateInstance(typeof(T), true);
 	}
 
-	public class Transform : Component, IEnumerable
+	public class Transform : Component
 	{
 		Vector3 _localPosition;
 		Quaternion _localRotation = Quaternion.identity;
@@ -241,7 +232,6 @@ namespace UnityEngine
 		public Transform root => _parent == null ? this : _parent.root;
 		public int childCount => children.Count;
 		public Transform GetChild(int index) => children[index];
-		public IEnumerator GetEnumerator() => new List<Transform>(children).GetEnumerator();
 		public void SetAsFirstSibling()
 		{
 			if (_parent == null) return;
@@ -291,7 +281,7 @@ namespace UnityEngine
 	public class RectTransform : Transform
 	{
 		public Vector2 anchorMin = new Vector2(0.5f, 0.5f), anchorMax = new Vector2(0.5f, 0.5f);
-		public Vector2 offsetMin, offsetMax, pivot = new Vector2(0.5f, 0.5f);
+		public Vector2 offsetMin, offsetMax;
 	}
 
 	/// <summary>Instantiate: copies a hierarchy the way the engine's serializer would.</summary>

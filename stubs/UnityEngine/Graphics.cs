@@ -26,7 +26,6 @@ namespace UnityEngine
 			_pixels = new Color[width * height];
 		}
 		public void SetPixel(int x, int y, Color color) => _pixels[y * width + x] = color;
-		public Color GetPixel(int x, int y) => _pixels[y * width + x];
 		public void Apply() { }
 	}
 
@@ -84,14 +83,12 @@ namespace UnityEngine
 	public class CanvasGroup : Behaviour
 	{
 		public float alpha = 1f;
-		public bool interactable = true, blocksRaycasts = true;
 	}
 
 	public class AudioClip : Object { }
 
 	public class AudioSource : Behaviour
 	{
-		public float volume = 1f;
 		public AudioClip lastPlayed { get; private set; }
 		public void PlayOneShot(AudioClip clip) => lastPlayed = clip;
 	}
@@ -160,9 +157,7 @@ namespace UnityEngine
 		public EmissionModule emission => _emission;
 		public ShapeModule shape => _shape;
 		public bool isPlaying { get; private set; }
-		public int playCount { get; private set; }
-		public void Play() { isPlaying = true; playCount++; }
-		public void Stop() => isPlaying = false;
+		public void Play() => isPlaying = true;
 	}
 
 	public class GUIStyle { }

@@ -49,9 +49,6 @@ namespace UnityEngine
 	{
 		/// <summary>The other object's collider.</summary>
 		public Collider2D collider { get; internal set; }
-		public Collider2D otherCollider { get; internal set; }
-		public GameObject gameObject => collider.gameObject;
-		public Rigidbody2D rigidbody => collider.attachedRigidbody;
 	}
 
 	public static class Physics2D
@@ -121,7 +118,7 @@ namespace UnityEngine
 
 		static void Deliver(Collider2D self, Collider2D other, bool trigger, string phase)
 		{
-			object arg = trigger ? other : (object)new Collision2D { collider = other, otherCollider = self };
+			object arg = trigger ? other : (object)new Collision2D { collider = other };
 			string message = (trigger ? "OnTrigger" : "OnCollision") + phase;
 			var targets = new List<GameObject> { self.gameObject };
 			Rigidbody2D body = self.attachedRigidbody;

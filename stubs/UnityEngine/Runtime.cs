@@ -18,7 +18,6 @@ namespace UnityEngine
 		public static float unscaledDeltaTime { get; private set; }
 		public static float time { get; private set; }
 		public static float unscaledTime { get; private set; }
-		public static float realtimeSinceStartup => unscaledTime;
 		public static int frameCount { get; private set; }
 
 		internal static void Reset()
@@ -63,7 +62,6 @@ namespace UnityEngine
 
 		public static bool GetKey(KeyCode key) => _held.Contains(key);
 		public static bool GetKeyDown(KeyCode key) => _held.Contains(key) && !_previous.Contains(key);
-		public static bool GetKeyUp(KeyCode key) => !_held.Contains(key) && _previous.Contains(key);
 
 		public static float GetAxisRaw(string axisName)
 		{
@@ -161,7 +159,6 @@ namespace UnityEngine
 		public static implicit operator int(LayerMask mask) => mask.m_Mask;
 		public static implicit operator LayerMask(int mask) => new LayerMask { m_Mask = mask };
 		public static int NameToLayer(string layerName) => string.IsNullOrEmpty(layerName) ? -1 : Array.IndexOf(Host.Layers, layerName);
-		public static string LayerToName(int layer) => layer >= 0 && layer < 32 ? Host.Layers[layer] ?? "" : "";
 		public static int GetMask(params string[] layerNames)
 		{
 			int mask = 0;
@@ -219,7 +216,6 @@ namespace UnityEngine.SceneManagement
 		public string name { get; }
 		public int buildIndex { get; }
 		internal Scene(string name, int buildIndex) { this.name = name; this.buildIndex = buildIndex; }
-		public bool IsValid() => name != null;
 	}
 
 	public static class SceneManager
