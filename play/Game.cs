@@ -106,7 +106,10 @@ public static class Game
         {
             sb.Append(" | LEVEL UP:");
             foreach (string card in new[] { "Card1", "Card2", "Card3" })
-                if (Find<Button>(card) != null) sb.Append(" [").Append(card).Append("] ").Append(Find<Button>(card).GetComponentInChildren<TMP_Text>().text);
+            {
+                Button button = Find<Button>(card);
+                if (button != null) sb.Append(" [").Append(card).Append("] ").Append(button.GetComponentInChildren<TMP_Text>().text);
+            }
         }
         if (Find<Image>("GameOverPanel") != null) sb.Append(" | GAME OVER: ").Append(Text("RunStats").Replace("\n", ", ")).Append(" [Restart]");
         if (Find<Image>("PausePanel") != null) sb.Append(" | PAUSED [Resume] [Quit] volume ").Append(Find<Slider>("Volume").value.ToString("0.##", CultureInfo.InvariantCulture));

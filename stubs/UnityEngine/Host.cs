@@ -66,8 +66,7 @@ namespace UnityEngine
 		/// <summary>A fresh run: every object, clock and key state dropped, then the scene loaded.</summary>
 		public static void Boot(string scene)
 		{
-			foreach (GameObject go in objects.ToArray())
-				if (!go.destroyed && !go.IsAsset && go.transform.parent == null) DestroyNow(go);
+			DestroyRoots(keepPersistent: false);
 			_coroutines.Clear();
 			_destroyQueue.Clear();
 			Physics2D.contacts.Clear();
@@ -129,10 +128,16 @@ namespace UnityEngine
 			else _pendingScene = index;
 		}
 
-		static void Load(int index)
+		/// <summary>Destroys every scene object at the root, with its children; assets stay.</summary>
+		static void DestroyRoots(bool keepPersistent)
 		{
 			foreach (GameObject go in objects.ToArray())
-				if (!go.destroyed && !go.IsAsset && !go.persistent && go.transform.parent == null) DestroyNow(go);
+				if (!go.destroyed && !go.IsAsset && !(keepPersistent && go.persistent) && go.transform.parent == null) DestroyNow(go);
+		}
+
+		static void Load(int index)
+		{
+			DestroyRoots(keepPersistent: true);
 			activeScene = new Scene(scenes[index].name, index);
 			loading = true;
 			try { scenes[index].build(); }

@@ -91,13 +91,19 @@ namespace UnityEngine
 				rb.position += rb.linearVelocity * dt;
 
 			var colliders = new List<Collider2D>();
-			foreach (Collider2D c in Host.Live<Collider2D>()) if (c.enabled) colliders.Add(c);
+			var bodies = new List<Rigidbody2D>();
+			foreach (Collider2D c in Host.Live<Collider2D>())
+				if (c.enabled)
+				{
+					colliders.Add(c);
+					bodies.Add(c.attachedRigidbody);
+				}
 			var now = new HashSet<(Collider2D, Collider2D)>();
 			for (int i = 0; i < colliders.Count; i++)
 				for (int j = i + 1; j < colliders.Count; j++)
 				{
 					Collider2D a = colliders[i], b = colliders[j];
-					Rigidbody2D ra = a.attachedRigidbody, rb = b.attachedRigidbody;
+					Rigidbody2D ra = bodies[i], rb = bodies[j];
 					if ((ra == null && rb == null) || (ra != null && ra == rb)) continue;
 					if (Touches(a, b)) now.Add((a, b));
 				}
