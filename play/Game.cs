@@ -133,9 +133,14 @@ public static class Game
 
 public static class Program
 {
-    public static void Main(string[] args)
+    public static int Main(string[] args)
     {
-        Game.Start(args.Length > 0 ? args[0] : "SampleScene");
+        try { Game.Start(args.Length > 0 ? args[0] : "SampleScene"); }
+        catch (ArgumentException e)
+        {
+            Console.WriteLine(e.Message);
+            return 1;
+        }
         Console.WriteLine(Game.Status());
         string line;
         while (!Host.QuitRequested && (line = Console.ReadLine()) != null)
@@ -146,5 +151,6 @@ public static class Program
             Console.WriteLine(Game.Status());
         }
         if (Host.QuitRequested) Console.WriteLine("(quit)");
+        return 0;
     }
 }

@@ -102,18 +102,19 @@ public static class SceneBuilder
 
         Obj("FreezeDebugHUD").AddComponent<PlayModeFreezeDebugHUD>().visible = false;
 
-        // Persistent menus hold their own panels, and their buttons reach them through Instance,
-        // so a reload never leaves a button pointing at a destroyed copy.
+        // Persistent menus hold their own panels and buttons, each wired to its own object. After a
+        // reload the new copies go with their buttons, and the kept ones still point at live objects.
         GameObject pauseRoot = Obj("PauseMenu");
         pauseRoot.AddComponent<Canvas>().sortingOrder = 500;
         PauseMenuController pause = pauseRoot.AddComponent<PauseMenuController>();
         GameObject pausePanel = Panel(pauseRoot.transform, "PausePanel");
         Text(pausePanel.transform, "Title", "일시정지");
-        Button(pausePanel.transform, "Resume", "계속하기", () => PauseMenuController.Instance?.ClosePause());
-        Button(pausePanel.transform, "Quit", "게임 종료", () => QuitConfirmController.Instance?.Open());
+        Button(pausePanel.transform, "Resume", "계속하기", pause.ClosePause);
         Slider volume = UI(pausePanel.transform, "Volume").AddComponent<Slider>();
         Set(pause, "panel", pausePanel);
         Set(pause, "volumeSlider", volume);
+
+        Button(pauseRoot.transform, "Pause", "II", pause.OpenPause);
 
         GameObject quitRoot = Obj("QuitConfirm");
         quitRoot.AddComponent<Canvas>().sortingOrder = 600;
@@ -121,8 +122,9 @@ public static class SceneBuilder
         GameObject quitPanel = Panel(quitRoot.transform, "QuitPanel");
         Set(quit, "panel", quitPanel);
         Set(quit, "messageText", Text(quitPanel.transform, "Message", "게임을 종료하시겠습니까?"));
-        Button(quitPanel.transform, "Yes", "예", () => QuitConfirmController.Instance?.Confirm());
-        Button(quitPanel.transform, "No", "아니요", () => QuitConfirmController.Instance?.Cancel());
+        Button(quitPanel.transform, "Yes", "예", quit.Confirm);
+        Button(quitPanel.transform, "No", "아니요", quit.Cancel);
+        Button(pausePanel.transform, "Quit", "게임 종료", quit.Open);
 
         // ---- Canvas ----
         GameObject canvas = UI(null, "Canvas");
@@ -163,8 +165,6 @@ public static class SceneBuilder
         Set(gameOver, "panel", gameOverPanel);
         Set(gameOver, "runStatsText", Text(gameOverPanel.transform, "RunStats", ""));
         Button(gameOverPanel.transform, "Restart", "다시 시작", gameOver.Restart);
-
-        Button(canvas.transform, "Pause", "II", () => PauseMenuController.Instance?.OpenPause());
     }
 
     // ---------------- prefabs (assets, built once) ----------------
@@ -181,7 +181,9 @@ public static class SceneBuilder
 
         _hitEffect = Host.Prefab("HitEffect");
         HitEffect hit = _hitEffect.AddComponent<HitEffect>();
-        hit.circleSprite = Sprite(_hitEffect, Color.white);
+        hit.circleSprite = _hitEffect.GetComponent<SpriteRenderer>(); // the one RequireComponent added
+        hit.circleSprite.sprite = _sprite;
+        hit.circleSprite.color = Color.white;
         hit.sparkParticles = Obj("Sparks", _hitEffect.transform).AddComponent<ParticleSystem>();
 
         _expOrb = Host.Prefab("ExpOrb");

@@ -47,8 +47,9 @@ public class JobTests
         Assert.Empty(S.All<EnemyHealth>());
         S.Play(15);
         EnemyHealth foe = Assert.Single(S.All<EnemyHealth>());
-        Vector3 p = foe.transform.position;
-        Assert.True(Mathf.Abs(p.x) > 16f / 9f * 5f || Mathf.Abs(p.y) > 5f, "spawned outside the camera view");
+        var spawner = S.Find<EnemySpawner>();
+        Assert.All(Enumerable.Range(0, 40).Select(_ => spawner.GetSpawnPosition()).Append(foe.transform.position),
+            p => Assert.True(Mathf.Abs(p.x) > 16f / 9f * 5f || Mathf.Abs(p.y) > 5f, $"{p} spawned inside the camera view"));
         Assert.True(foe.maxHP > 3 * 5, "wave HP multiplier applied at spawn");
         S.Play(150);
         Assert.Equal(2, S.All<EnemyHealth>().Length);
@@ -70,14 +71,16 @@ public class JobTests
         int frames = 0;
         while (body.color != chase.telegraphColor && frames++ < 120) S.Play(1);
         Assert.True(frames < 120, "the foe reached the player and telegraphed");
-        Assert.Equal(10, hp.hp);
-        while (hp.hp == 10 && frames++ < 200) S.Play(1);
+        S.Play(30, KeyCode.A);
+        Assert.Equal(10, hp.hp); // walked out of reach during the wind-up: no bite
+        chase.touchCooldown = 2f;
+        while (hp.hp == 10 && frames++ < 300) S.Play(1);
         Assert.Equal(9, hp.hp);
         Assert.True(chase.attackVfx.gameObject.activeSelf);
         int bitten = frames;
-        while (hp.hp == 9 && frames++ < 300) S.Play(1);
+        while (hp.hp == 9 && frames++ < 600) S.Play(1);
         Assert.Equal(8, hp.hp);
-        Assert.True(frames - bitten >= 50, "touch cooldown plus wind-up between bites");
+        Assert.True(frames - bitten >= 140, "touch cooldown plus wind-up between bites");
     }
 
     [Fact]
@@ -94,6 +97,7 @@ public class JobTests
         Assert.Equal(foe.flashColor, foe.GetComponent<SpriteRenderer>().color);
         Assert.True(foe.GetComponent<Rigidbody2D>().linearVelocity.x > 0f);
         HitEffect fx = Assert.Single(S.All<HitEffect>());
+        Assert.Single(fx.gameObject.GetComponents<SpriteRenderer>());
         S.Play(20);
         Assert.True(fx == null, "the hit effect removes itself");
         Assert.Equal(Color.white, foe.GetComponent<SpriteRenderer>().color);
@@ -242,13 +246,15 @@ public class JobTests
         S.Start();
         S.P<PlayerCombat>().damage = 0;
         EnemyHealth far = S.Foe(9f, 0f);
-        EnemyHealth foe = S.Foe(5f, 0f);
+        S.Play(5);
+        Assert.Empty(S.All<Bullet>()); // outside targetRange
+        EnemyHealth mid = S.Foe(0f, 5f), foe = S.Foe(-4f, 0f), last = S.Foe(0f, -6f);
         S.Play(1);
         Bullet bullet = Assert.Single(S.All<Bullet>());
         S.Play(30);
         Assert.True(bullet == null);
-        Assert.Equal(2, foe.CurrentHP);
-        Assert.Equal(3, far.CurrentHP);
+        Assert.Equal((3, 2, 3, 3), (far.CurrentHP, foe.CurrentHP, mid.CurrentHP, last.CurrentHP));
+        mid.transform.position = last.transform.position = new Vector3(0f, 70f, 0f);
 
         foe.transform.position = new Vector3(0f, 50f, 0f);
         far.transform.position = new Vector3(0f, 60f, 0f);
@@ -271,11 +277,12 @@ public class JobTests
         S.Quiet();
         var blade = S.P<SpinningBlade>();
         EnemyHealth foe = S.Foe(1.3f, 0f);
+        foe.SetMaxHP(100);
         S.Play(30);
-        Assert.Equal(3, foe.CurrentHP);
+        Assert.Equal(100, foe.CurrentHP);
         S.P<PlayerWeaponManager>().AddWeapon(blade);
-        S.Play(30);
-        Assert.True(foe.CurrentHP < 3);
+        S.Play(120);
+        Assert.InRange(100 - foe.CurrentHP, 2, 4); // two passes, in reach about hitInterval each
         Assert.Equal(1.3f, Vector2.Distance(blade.bladeVisual.position, S.Player.transform.position), 2);
         blade.damage = 2;
         S.Play(1);
@@ -288,7 +295,7 @@ public class JobTests
         S.Start();
         S.Quiet();
         var field = S.P<SpikeRing>();
-        EnemyHealth inside = S.Foe(1f, 0f), outside = S.Foe(0f, 3f);
+        EnemyHealth inside = S.Foe(1f, 0f), outside = S.Foe(0f, 2f); // its collider reaches in, its centre not
         S.Play(1);
         Assert.False(field.ringVisual.GetComponent<SpriteRenderer>().enabled);
         S.P<PlayerWeaponManager>().AddWeapon(field);
@@ -316,6 +323,8 @@ public class JobTests
         S.Play(40);
         Assert.Equal(3 - boomerang.boomerangDamage, foe.CurrentHP);
         Assert.Equal(0f, Vector2.Distance(boomerang.visual.position, S.Player.transform.position), 2);
+        S.Play(100);
+        Assert.True(foe == null, "the next throw hits it again");
     }
 
     [Fact]
@@ -330,8 +339,14 @@ public class JobTests
         Assert.Single(S.All<HitEffect>());
         S.Play(10);
         Assert.True(S.Player.transform.position.x > 0.2f, "knocked back");
+        S.Play(14);
+        health.TakeDamage(1);
+        Assert.Equal(7, health.hp); // still inside invincibleTime
+        S.Play(8);
+        health.TakeDamage(1);
+        Assert.Equal(6, health.hp);
 
-        S.Play(30);
+        S.Play(40);
         health.TakeDamage(100);
         Assert.Equal(0, health.hp);
         Assert.Equal(health.deathBodyColor, S.Player.GetComponent<SpriteRenderer>().color);
@@ -356,8 +371,11 @@ public class JobTests
         S.Foe(5f, 5f).TakeDamage(10, Vector2.up);
         S.Play(70);
         S.P<PlayerHealth>().TakeDamage(100);
-        S.Play(30);
-        Assert.Equal(1f, S.All<CanvasGroup>().Single(g => g.name == "GameOverPanel").alpha);
+        CanvasGroup panel = S.All<CanvasGroup>().Single(g => g.name == "GameOverPanel");
+        S.Play(3);
+        Assert.InRange(panel.alpha, 0.01f, 0.5f); // fading in
+        S.Play(27);
+        Assert.Equal(1f, panel.alpha);
         Assert.Equal("생존 시간 00:01\n처치 1", S.All<TMP_Text>().Single(t => t.name == "RunStats").text);
 
         S.Click("Restart");
@@ -370,6 +388,7 @@ public class JobTests
         S.Play(60, KeyCode.D);
         Assert.True(S.Player.transform.position.x > 5f, "running again");
         Assert.True(S.Elapsed > 0.9f);
+        S.UseMenus();
     }
 
     [Fact]
@@ -450,7 +469,19 @@ public class JobTests
         var box = portal.GetComponent<BoxCollider2D>();
         Assert.NotNull(portal.GetComponent<SpriteRenderer>().sprite);
         Assert.Equal(0.48f * 1.05f, box.size.x, 3);
+        S.Foe(0f, 3f);
+        S.Play(20);
+        Assert.Equal("SampleScene", SceneManager.GetActiveScene().name); // a foe in the portal loads nothing
         S.Play(60, KeyCode.W);
+        Assert.Equal("Stage2", SceneManager.GetActiveScene().name);
+        S.UseMenus();
+
+        SceneManager.LoadScene("Stage2"); // queued, then dropped by the fresh start
+        S.Start();
+        Object.Instantiate(S.Find<WaveManager>().stage1ToStage2PortalPrefab, Vector3.zero, Quaternion.identity);
+        S.Play(3);
+        Assert.Equal("SampleScene", SceneManager.GetActiveScene().name); // the load waits transitionDelay
+        S.Play(10);
         Assert.Equal("Stage2", SceneManager.GetActiveScene().name);
 
         S.Start();
@@ -466,8 +497,8 @@ public class JobTests
     {
         S.Start();
         Assert.Equal("Boss", S.Find<WaveManager>().bossName);
-        SceneManager.LoadScene("Stage2");
-        S.Play(1);
+        Object.Instantiate(S.Find<WaveManager>().stage1ToStage2PortalPrefab, Vector3.zero, Quaternion.identity);
+        S.Play(10);
         var spawner = S.Find<EnemySpawner>();
         var wave = S.Find<WaveManager>();
         Assert.Equal((0.8f, 13), (spawner.firstSpawnDelay, spawner.maxEnemies));

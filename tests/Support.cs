@@ -57,4 +57,15 @@ static class S
     }
 
     public static void Click(string name) => Xunit.Assert.Null(Game.Click(name));
+
+    /// <summary>Pause, Quit, No and Resume by their buttons, in whatever scene is up.</summary>
+    public static void UseMenus()
+    {
+        Click("Pause");
+        Click("Quit");
+        Xunit.Assert.True(QuitConfirmController.Instance.IsOpen);
+        Click("No");
+        Click("Resume");
+        Xunit.Assert.Equal(1f, Time.timeScale);
+    }
 }

@@ -7,8 +7,8 @@ using System.Reflection;
 
 namespace UnityEngine
 {
-	[Flags] public enum HideFlags { None = 0, HideInHierarchy = 1, HideInInspector = 2, DontSaveInEditor = 4, NotEditable = 8, DontSaveInBuild = 16, DontUnloadUnusedAsset = 32, DontSave = 52, HideAndDontSave = 61 }
-	public enum FindObjectsSortMode { None, InstanceID }
+	[Flags] public enum HideFlags { HideAndDontSave = 61 }
+	public enum FindObjectsSortMode { None }
 
 	public class Object
 	{
@@ -19,7 +19,6 @@ namespace UnityEngine
 		public HideFlags hideFlags;
 
 		public virtual string name { get => m_Name; set => m_Name = value; }
-		public int GetInstanceID() => id;
 		public override string ToString() => name;
 		public override bool Equals(object other) => other is Object o ? this == o : other == null && destroyed;
 		public override int GetHashCode() => id;
@@ -60,7 +59,6 @@ namespace UnityEngine
 		public string tag = "Untagged";
 		public int layer;
 
-		public GameObject() : this("New Game Object") { }
 		public GameObject(string name)
 		{
 			this.name = name;
@@ -73,7 +71,6 @@ namespace UnityEngine
 		public bool activeInHierarchy => _active && !destroyed && (transform.parent == null || transform.parent.gameObject.activeInHierarchy);
 		/// <summary>True for a prefab asset and everything under it: outside every scene.</summary>
 		internal bool IsAsset => transform.root.gameObject.asset;
-		public bool CompareTag(string t) => tag == t;
 
 		internal Component Attach(Component c)
 		{
@@ -96,8 +93,7 @@ namespace UnityEngine
 		public Component AddComponent(Type type)
 		{
 			foreach (RequireComponent req in type.GetCustomAttributes<RequireComponent>(true))
-				foreach (Type r in new[] { req.m_Type0, req.m_Type1 })
-					if (r != null && !r.IsAbstract && GetComponent(r) == null) AddComponent(r);
+				if (!req.m_Type0.IsAbstract && GetComponent(req.m_Type0) == null) AddComponent(req.m_Type0);
 			Component c = Attach((Component)Activator.CreateInstance(type, true));
 			if (c is MonoBehaviour mb && activeInHierarchy && !IsAsset && !Host.loading) Host.Wake(mb);
 			return c;
@@ -168,7 +164,6 @@ namespace UnityEngine
 		internal GameObject go;
 		public GameObject gameObject => go;
 		public Transform transform => go.transform;
-		public string tag { get => go.tag; set => go.tag = value; }
 		public override string name { get => go.name; set => go.name = value; }
 		public bool CompareTag(string t) => go.tag == t;
 		public T GetComponent<T>() => go.GetComponent<T>();
@@ -230,8 +225,6 @@ namespace UnityEngine
 
 		public Transform parent { get => _parent; set => SetParent(value, true); }
 		public Transform root => _parent == null ? this : _parent.root;
-		public int childCount => children.Count;
-		public Transform GetChild(int index) => children[index];
 		public void SetAsFirstSibling()
 		{
 			if (_parent == null) return;
@@ -262,7 +255,6 @@ namespace UnityEngine
 		}
 		static float Div(float a, float b) => b != 0f ? a / b : 0f;
 
-		public void SetParent(Transform newParent) => SetParent(newParent, true);
 		public void SetParent(Transform newParent, bool worldPositionStays)
 		{
 			Vector3 pos = position, scale = lossyScale;

@@ -6,8 +6,8 @@ using UnityEngine.Events;
 namespace UnityEngine
 {
 	public enum TextureFormat { RGBA32 = 4 }
-	public enum FilterMode { Point, Bilinear, Trilinear }
-	public enum TextureWrapMode { Repeat, Clamp }
+	public enum FilterMode { Bilinear }
+	public enum TextureWrapMode { Clamp }
 
 	public class Texture : Object
 	{
@@ -53,7 +53,6 @@ namespace UnityEngine
 
 	public class Camera : Behaviour
 	{
-		public bool orthographic = true;
 		public float orthographicSize = 5f;
 		public float aspect = 16f / 9f;
 
@@ -89,8 +88,7 @@ namespace UnityEngine
 
 	public class AudioSource : Behaviour
 	{
-		public AudioClip lastPlayed { get; private set; }
-		public void PlayOneShot(AudioClip clip) => lastPlayed = clip;
+		public void PlayOneShot(AudioClip clip) { }
 	}
 
 	public static class AudioListener
@@ -98,8 +96,8 @@ namespace UnityEngine
 		public static float volume { get; set; } = 1f;
 	}
 
-	public enum ParticleSystemSimulationSpace { Local, World, Custom }
-	public enum ParticleSystemShapeType { Sphere = 0, Cone = 4, Circle = 10 }
+	public enum ParticleSystemSimulationSpace { World }
+	public enum ParticleSystemShapeType { Circle }
 
 	public class ParticleSystemRenderer : Renderer { }
 
@@ -146,7 +144,7 @@ namespace UnityEngine
 
 		public class ShapeModule
 		{
-			public ParticleSystemShapeType shapeType = ParticleSystemShapeType.Cone;
+			public ParticleSystemShapeType shapeType;
 			public float radius = 1f, arc = 360f;
 		}
 
@@ -198,13 +196,13 @@ namespace UnityEngine.UI
 
 	public class Image : Graphic
 	{
-		public enum Type { Simple, Sliced, Tiled, Filled }
-		public enum FillMethod { Horizontal, Vertical, Radial90, Radial180, Radial360 }
-		public enum OriginHorizontal { Left, Right }
+		// Simple stays: it is the default that PlayerHUD turns into Filled.
+		public enum Type { Simple, Filled = 3 }
+		public enum FillMethod { Horizontal }
+		public enum OriginHorizontal { Left }
 
-		public Sprite sprite;
 		public Type type;
-		public FillMethod fillMethod = FillMethod.Radial360;
+		public FillMethod fillMethod;
 		public int fillOrigin;
 		float _fillAmount = 1f;
 		public float fillAmount { get => _fillAmount; set => _fillAmount = Mathf.Clamp01(value); }

@@ -76,10 +76,11 @@ namespace UnityEngine
 			Time.Reset();
 			PlayerPrefs.Reload();
 			_fixedAccumulator = 0f;
+			_pendingScene = -1;
 			_afterFirstLoad = false;
 			QuitRequested = false;
 			int index = SceneIndex(scene);
-			if (index < 0) throw new ArgumentException("Scene not registered: " + scene);
+			if (index < 0) throw new ArgumentException($"No scene '{scene}'; the scenes are {string.Join(", ", scenes.ConvertAll(s => s.name))}.");
 			Load(index);
 		}
 

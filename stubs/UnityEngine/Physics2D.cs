@@ -20,9 +20,8 @@ namespace UnityEngine
 	public abstract class Collider2D : Behaviour
 	{
 		public bool isTrigger;
-		public Vector2 offset;
 		public Rigidbody2D attachedRigidbody => GetComponentInParent<Rigidbody2D>();
-		internal Vector2 Center => (Vector2)transform.position + new Vector2(offset.x * transform.lossyScale.x, offset.y * transform.lossyScale.y);
+		internal Vector2 Center => transform.position;
 		internal abstract Vector2 HalfExtents { get; }
 	}
 

@@ -77,7 +77,7 @@ namespace UnityEngine
 			(GetKey(pos) || GetKey(pos2) ? 1f : 0f) - (GetKey(neg) || GetKey(neg2) ? 1f : 0f);
 	}
 
-	public enum LogType { Error, Assert, Warning, Log, Exception }
+	public enum LogType { Error, Warning, Log, Exception }
 
 	public static class Debug
 	{
@@ -171,13 +171,12 @@ namespace UnityEngine
 		}
 	}
 
-	public enum RuntimeInitializeLoadType { AfterSceneLoad, BeforeSceneLoad }
+	public enum RuntimeInitializeLoadType { AfterSceneLoad }
 
 	[AttributeUsage(AttributeTargets.Method)]
 	public sealed class RuntimeInitializeOnLoadMethodAttribute : Attribute
 	{
 		public RuntimeInitializeLoadType loadType { get; }
-		public RuntimeInitializeOnLoadMethodAttribute() : this(RuntimeInitializeLoadType.AfterSceneLoad) { }
 		public RuntimeInitializeOnLoadMethodAttribute(RuntimeInitializeLoadType loadType) { this.loadType = loadType; }
 	}
 
@@ -201,15 +200,14 @@ namespace UnityEngine
 	[AttributeUsage(AttributeTargets.Class, AllowMultiple = true, Inherited = true)]
 	public sealed class RequireComponent : Attribute
 	{
-		public Type m_Type0, m_Type1;
+		public Type m_Type0;
 		public RequireComponent(Type requiredComponent) { m_Type0 = requiredComponent; }
-		public RequireComponent(Type requiredComponent, Type requiredComponent2) { m_Type0 = requiredComponent; m_Type1 = requiredComponent2; }
 	}
 }
 
 namespace UnityEngine.SceneManagement
 {
-	public enum LoadSceneMode { Single, Additive }
+	public enum LoadSceneMode { Single }
 
 	public struct Scene
 	{
@@ -239,7 +237,6 @@ namespace UnityEngine.Events
 	{
 		readonly List<UnityAction> _calls = new List<UnityAction>();
 		public void AddListener(UnityAction call) => _calls.Add(call);
-		public void RemoveListener(UnityAction call) => _calls.Remove(call);
 		public void RemoveAllListeners() => _calls.Clear();
 		public void Invoke()
 		{
@@ -252,7 +249,6 @@ namespace UnityEngine.Events
 		readonly List<UnityAction<T0>> _calls = new List<UnityAction<T0>>();
 		public void AddListener(UnityAction<T0> call) => _calls.Add(call);
 		public void RemoveListener(UnityAction<T0> call) => _calls.Remove(call);
-		public void RemoveAllListeners() => _calls.Clear();
 		public void Invoke(T0 arg0)
 		{
 			foreach (UnityAction<T0> call in _calls.ToArray()) call(arg0);
