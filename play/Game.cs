@@ -135,8 +135,9 @@ public static class Program
 {
     public static int Main(string[] args)
     {
-        try { Game.Start(args.Length > 0 ? args[0] : "SampleScene"); }
-        catch (ArgumentException e)
+        string scene = args.Length > 0 ? args[0] : "SampleScene";
+        try { Game.Start(scene); }
+        catch (ArgumentException e) when (!Application.CanStreamedLevelBeLoaded(scene))
         {
             Console.WriteLine(e.Message);
             return 1;

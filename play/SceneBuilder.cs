@@ -181,9 +181,7 @@ public static class SceneBuilder
 
         _hitEffect = Host.Prefab("HitEffect");
         HitEffect hit = _hitEffect.AddComponent<HitEffect>();
-        hit.circleSprite = _hitEffect.GetComponent<SpriteRenderer>(); // the one RequireComponent added
-        hit.circleSprite.sprite = _sprite;
-        hit.circleSprite.color = Color.white;
+        hit.circleSprite = Sprite(_hitEffect, Color.white);
         hit.sparkParticles = Obj("Sparks", _hitEffect.transform).AddComponent<ParticleSystem>();
 
         _expOrb = Host.Prefab("ExpOrb");
@@ -278,7 +276,8 @@ public static class SceneBuilder
 
     static SpriteRenderer Sprite(GameObject go, Color color)
     {
-        SpriteRenderer sr = go.AddComponent<SpriteRenderer>();
+        // One renderer an object: one a RequireComponent already added gets the placeholder.
+        SpriteRenderer sr = go.GetComponent<SpriteRenderer>() ?? go.AddComponent<SpriteRenderer>();
         sr.sprite = _sprite;
         sr.color = color;
         return sr;

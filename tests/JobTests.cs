@@ -465,7 +465,7 @@ public class JobTests
     {
         S.Start();
         S.Quiet();
-        GameObject portal = Object.Instantiate(S.Find<WaveManager>().stage1ToStage2PortalPrefab, new Vector3(0f, 3f, 0f), Quaternion.identity);
+        GameObject portal = S.Portal(0f, 3f);
         var box = portal.GetComponent<BoxCollider2D>();
         Assert.NotNull(portal.GetComponent<SpriteRenderer>().sprite);
         Assert.Equal(0.48f * 1.05f, box.size.x, 3);
@@ -478,14 +478,14 @@ public class JobTests
 
         SceneManager.LoadScene("Stage2"); // queued, then dropped by the fresh start
         S.Start();
-        Object.Instantiate(S.Find<WaveManager>().stage1ToStage2PortalPrefab, Vector3.zero, Quaternion.identity);
+        S.Portal(0f, 0f);
         S.Play(3);
         Assert.Equal("SampleScene", SceneManager.GetActiveScene().name); // the load waits transitionDelay
         S.Play(10);
         Assert.Equal("Stage2", SceneManager.GetActiveScene().name);
 
         S.Start();
-        portal = Object.Instantiate(S.Find<WaveManager>().stage1ToStage2PortalPrefab, new Vector3(0.5f, 0f, 0f), Quaternion.identity);
+        portal = S.Portal(0.5f, 0f);
         portal.GetComponent<StagePortal>().targetSceneName = "Stage9";
         S.Play(20);
         Assert.Equal("SampleScene", SceneManager.GetActiveScene().name);
@@ -497,7 +497,7 @@ public class JobTests
     {
         S.Start();
         Assert.Equal("Boss", S.Find<WaveManager>().bossName);
-        Object.Instantiate(S.Find<WaveManager>().stage1ToStage2PortalPrefab, Vector3.zero, Quaternion.identity);
+        S.Portal(0f, 0f);
         S.Play(10);
         var spawner = S.Find<EnemySpawner>();
         var wave = S.Find<WaveManager>();

@@ -40,6 +40,10 @@ static class S
         return foe.GetComponent<EnemyHealth>();
     }
 
+    /// <summary>A portal to Stage2 from the scene's own prefab.</summary>
+    public static GameObject Portal(float x, float y) =>
+        Object.Instantiate(Find<WaveManager>().stage1ToStage2PortalPrefab, new Vector3(x, y, 0f), Quaternion.identity);
+
     /// <summary>The starting weapons still tick but deal no damage.</summary>
     public static void Quiet()
     {
