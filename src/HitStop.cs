@@ -15,14 +15,29 @@ public static class HitStop
         }
     }
 
+    // Overlapping hit stops share one restore: the first finds the scale, the last to end puts it
+    // back.
+    private static int _waiting;
+    private static float _restoreScale = 1f;
+    private static float _stopScale = -1f;
+
     private static IEnumerator Routine(float duration, float timeScale)
     {
-        // Restores whatever scale was active before, so overlapping requests restore in the order
-        // they finish.
-        float prev = Time.timeScale;
-        Time.timeScale = timeScale;
+        // A scale no hit stop set (none waiting, or a pause or level-up set it since) is the one to
+        // put back.
+        if (Time.timeScale != _stopScale)
+        {
+            _waiting = 0;
+            _restoreScale = Time.timeScale;
+        }
+        _waiting++;
+        _stopScale = Time.timeScale = timeScale;
         // Realtime wait, because a scaled wait would stretch tenfold under the reduced scale.
         yield return new WaitForSecondsRealtime(duration);
-        Time.timeScale = prev;
+        // A scale set meanwhile by a pause or level-up is left for them to give back.
+        if (--_waiting == 0 && Time.timeScale == _stopScale)
+        {
+            Time.timeScale = _restoreScale;
+        }
     }
 }

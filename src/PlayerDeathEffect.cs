@@ -40,6 +40,8 @@ public class PlayerDeathEffect : MonoBehaviour
 		GameObject sparksGO = new GameObject("DeathSparks");
 		sparksGO.transform.SetParent(transform, false);
 		ParticleSystem ps = sparksGO.AddComponent<ParticleSystem>();
+		// A system added in code starts playing at once, and duration can only be set while stopped.
+		ps.Stop(true, ParticleSystemStopBehavior.StopEmittingAndClear);
 		ParticleSystem.MainModule main = ps.main;
 		main.duration = 0.45f;
 		main.loop = false;

@@ -118,7 +118,8 @@ public class PlayerWeaponManager : MonoBehaviour
 
         for (int i = 0; i < _weapons.Length; i++)
         {
-            if (_weapons[i] != null)
+            // A disabled weapon (e.g. after death) is skipped, as Unity skips a disabled Update.
+            if (_weapons[i] != null && ((MonoBehaviour)_weapons[i]).enabled)
             {
                 _weapons[i].WeaponTick(lastMoveDir);
             }

@@ -601,6 +601,24 @@ public class JobTests
         Assert.Equal(0.2f, Time.timeScale);
         S.Play(2);
         Assert.Equal(0.5f, Time.timeScale);
+
+        // Overlapping stops put back the scale the first one found, once the last one ends.
+        var runner = S.Find<LevelUpManager>();
+        HitStop.Request(runner, 0.1f, 0.2f);
+        S.Play(3);
+        HitStop.Request(runner, 0.2f, 0.1f);
+        S.Play(6);
+        Assert.Equal(0.1f, Time.timeScale);
+        S.Play(10);
+        Assert.Equal(0.5f, Time.timeScale);
+
+        // A level-up choice opened during a stop stays paused when the stop ends.
+        HitStop.Request(runner, 0.1f, 0.2f);
+        S.LevelUpWith(runner.upgradePool[0]);
+        S.Play(10);
+        Assert.Equal(0f, Time.timeScale);
+        S.Click("Card1");
+        Assert.Equal(1f, Time.timeScale);
     }
 
     [Fact]

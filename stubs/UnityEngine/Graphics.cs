@@ -98,6 +98,7 @@ namespace UnityEngine
 
 	public enum ParticleSystemSimulationSpace { World }
 	public enum ParticleSystemShapeType { Circle }
+	public enum ParticleSystemStopBehavior { StopEmittingAndClear }
 
 	public class ParticleSystemRenderer : Renderer { }
 
@@ -156,6 +157,7 @@ namespace UnityEngine
 		public ShapeModule shape => _shape;
 		public bool isPlaying { get; private set; }
 		public void Play() => isPlaying = true;
+		public void Stop(bool withChildren, ParticleSystemStopBehavior stopBehavior) => isPlaying = false;
 	}
 
 	public class GUIStyle { }
