@@ -594,8 +594,9 @@ public class JobTests
     public void J25_HitStop()
     {
         S.Start();
+        var runner = S.Find<LevelUpManager>();
         Time.timeScale = 0.5f;
-        HitStop.Request(S.Find<LevelUpManager>(), 0.1f, 0.2f);
+        HitStop.Request(runner, 0.1f, 0.2f);
         Assert.Equal(0.2f, Time.timeScale);
         S.Play(5);
         Assert.Equal(0.2f, Time.timeScale);
@@ -603,7 +604,6 @@ public class JobTests
         Assert.Equal(0.5f, Time.timeScale);
 
         // Overlapping stops put back the scale the first one found, once the last one ends.
-        var runner = S.Find<LevelUpManager>();
         HitStop.Request(runner, 0.1f, 0.2f);
         S.Play(3);
         HitStop.Request(runner, 0.2f, 0.1f);
