@@ -111,8 +111,7 @@ public class EnemyHealth : MonoBehaviour
     {
         if (hpFillImage == null) return;
 
-        float ratio = Mathf.Clamp01((float)hp / (float)maxHP);
-        hpFillImage.fillAmount = ratio;
+        hpFillImage.fillAmount = Mathf.Clamp01((float)hp / maxHP);
     }
 
     void SetFlash(bool on)

@@ -73,9 +73,8 @@ public class HitEffect : MonoBehaviour
                 // the total.
                 float scale = Mathf.Lerp(peakScale, peakScale * 0.6f, k);
                 transform.localScale = Vector3.one * scale;
-                float alpha = 1f - k;
                 Color c = circleSprite.color;
-                c.a = alpha;
+                c.a = 1f - k;
                 circleSprite.color = c;
             }
         }

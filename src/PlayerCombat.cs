@@ -145,7 +145,7 @@ public class PlayerCombat : MonoBehaviour, IPlayerWeapon
 		{
 			attackVfx.gameObject.SetActive(true);
 			// The effect is drawn at 90% of the hit distance, slightly inside the hit circle.
-			attackVfx.position = (Vector3)((Vector2)transform.position + dir * (hitDistance * 0.9f));
+			attackVfx.position = (Vector2)transform.position + dir * (hitDistance * 0.9f);
 
 			float angle = Mathf.Atan2(dir.y, dir.x) * Mathf.Rad2Deg;
 			attackVfx.rotation = Quaternion.Euler(0f, 0f, angle);

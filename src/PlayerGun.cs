@@ -39,11 +39,10 @@ public class PlayerGun : MonoBehaviour, IPlayerWeapon
 		if (units == null || units.Length == 0) return;
 
 		Vector2 from = transform.position;
-		float maxR2 = targetRange * targetRange;
 		EnemyHealth best = null;
 		// Starting the best distance at range squared means only enemies strictly inside
 		// targetRange qualify.
-		float bestD2 = maxR2;
+		float bestD2 = targetRange * targetRange;
 		for (int i = 0; i < units.Length; i++)
 		{
 			if (units[i] == null) continue;

@@ -48,8 +48,7 @@ public class PlayerHUD : MonoBehaviour
 
         if (playerHealth != null && hpFill != null && playerHealth.maxHP > 0)
         {
-            float hpRatio = Mathf.Clamp01((float)playerHealth.hp / playerHealth.maxHP);
-            hpFill.fillAmount = hpRatio;
+            hpFill.fillAmount = Mathf.Clamp01((float)playerHealth.hp / playerHealth.maxHP);
         }
 
         if (playerExp != null && expFill != null && playerExp.expToNext > 0)

@@ -95,10 +95,9 @@ public class PlayerHealth : MonoBehaviour
     {
         // Skipping at maxHP 0 avoids a divide by zero.
         if (hpFillImage == null || maxHP <= 0) return;
-        float t = Mathf.Clamp01(hp / (float)maxHP);
 
         // World HP 바는 fillAmount가 실제로 줄어드는 방식이어야 체감이 좋다.
-        hpFillImage.fillAmount = t;
+        hpFillImage.fillAmount = Mathf.Clamp01(hp / (float)maxHP);
     }
 
     /// <summary>씬에서 수동으로 체력만 바꾼 뒤 World HP Bar만 맞출 때 호출합니다. (hp 값은 바꾸지 않음)</summary>
