@@ -31,7 +31,7 @@ public class HitEffect : MonoBehaviour
 
         if (circleSprite != null)
         {
-            circleSprite.color = new Color(1f, 1f, 1f, 1f);
+            circleSprite.color = Color.white;
             circleSprite.sortingOrder = 100;
         }
     }

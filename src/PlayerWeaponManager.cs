@@ -129,7 +129,7 @@ public class PlayerWeaponManager : MonoBehaviour
     // ------------------- 슬롯 관련 헬퍼 -------------------
 
     /// <summary>
-    /// 슬롯 안에 T 타입의 무기가 이미 존재하는지 확인합니다. 예: HasWeapon&lt;BouncingShurikenWeapon&gt;()
+    /// 슬롯 안에 T 타입의 무기가 이미 존재하는지 확인합니다. 예: HasWeapon&lt;SpinningBlade&gt;()
     /// </summary>
     public bool HasWeapon<T>() where T : MonoBehaviour, IPlayerWeapon
     {
